@@ -118,7 +118,7 @@ namespace PluginLoadLibrary
 		/// <exception cref="NotExistPluginException">処理中のアセンブリに有効なプラグインが存在しません。</exception>
 		public static T[] CreatePluginsFromAssembly(System.Reflection.Assembly assembly, Type attribute)
 		{
-			return CreatePluginsFromAssembly(assembly, attribute, ResultOfNotExistPlugin.Throw);
+			return CreatePluginsFromAssembly(assembly, attribute, RESOURCE_DEFAULT_resultOfNotExistPlugin);
 		}
 		/// <summary>
 		/// 指定したアセンブリから任意の<typeparamref name="T"/>をプラグインとして生成します。
@@ -153,7 +153,7 @@ namespace PluginLoadLibrary
 		/// <exception cref="NotExistPluginException">処理中のアセンブリに有効なプラグインが存在しません。</exception>
 		public static T[] CreatePluginsFromAssembly(System.Reflection.Assembly assembly)
 		{
-			return CreatePluginsFromAssembly(assembly, null, ResultOfNotExistPlugin.Throw);
+			return CreatePluginsFromAssembly(assembly, null, RESOURCE_DEFAULT_resultOfNotExistPlugin);
 		}
 
 		#endregion
@@ -223,7 +223,7 @@ namespace PluginLoadLibrary
 		/// </exception>
 		public static T[] CreatePluginsFromDLLFile(string dllFilePath, Type attribute)
 		{
-			return CreatePluginsFromAssembly(AssemblyLoader.LoadAssemblyFromDLLFile(dllFilePath), attribute, ResultOfNotExistPlugin.Throw);
+			return CreatePluginsFromAssembly(AssemblyLoader.LoadAssemblyFromDLLFile(dllFilePath), attribute, RESOURCE_DEFAULT_resultOfNotExistPlugin);
 		}
 		/// <summary>
 		/// 指定したdll（Dynamic-link Library）ファイルから任意の<typeparamref name="T"/>をプラグインとして生成します。
@@ -278,7 +278,7 @@ namespace PluginLoadLibrary
 		/// </exception>
 		public static T[] CreatePluginsFromDLLFile(string dllFilePath)
 		{
-			return CreatePluginsFromAssembly(AssemblyLoader.LoadAssemblyFromDLLFile(dllFilePath), null, ResultOfNotExistPlugin.Throw);
+			return CreatePluginsFromAssembly(AssemblyLoader.LoadAssemblyFromDLLFile(dllFilePath), null, RESOURCE_DEFAULT_resultOfNotExistPlugin);
 		}
 
 		#endregion
