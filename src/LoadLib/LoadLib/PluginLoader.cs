@@ -63,8 +63,7 @@ namespace PluginLoadLibrary
 						{
 							//　Tへの変換を確実に成功させるために、通常の変換を行わず、
 							//　Assemblyからインスタンスを生成するメソッドを経由しています
-							object typeObject = assembly.CreateInstance(type.FullName, false);
-							T plugin = (T)typeObject;
+							T plugin = (T)assembly.CreateInstance(type.FullName, false);
 
 							//　5. plugins配列に上記の処理で返った結果を格納する
 							plugins.Add(plugin);
