@@ -314,11 +314,11 @@ namespace PluginLoadLibrary
 			{
 				try
 				{
-					T[] plugin = CreatePluginsFromDLLFile(dllPath, attribute, ResultOfNotExistPlugin.Null);
+					T[] dllPlugins = CreatePluginsFromDLLFile(dllPath, attribute, ResultOfNotExistPlugin.Null);
 
 					//　プラグインがnullでないならば、pluginsに格納
-					if (plugin != null) 
-						plugins.AddRange(plugin);
+					if (dllPlugins != null) 
+						plugins.AddRange(dllPlugins);
 					//　nullなら、プラグインの生成に失敗したファイル群として判定
 					else
 						failedPaths.Add(dllPath);
